@@ -99,7 +99,7 @@ namespace GarsaLor
         {
             // In the debugger the current directory is the bin\debug directory .. don't know why
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            return File.ReadAllText(@"..\scripts\base1100.sql");
+            return File.ReadAllText(Path.Combine("..", "scripts", "base1100.sql"));
         }
 
         private String[] getTables(String connectionString)

@@ -73,6 +73,8 @@ namespace Microsoft.SqlServer.Management.Smo
 
     public enum DatabaseUserAccess { Multiple, Single, Restricted }
 
+    public enum TerminationClause { FailOnOpenTransactions, RollbackTransactionsImmediately }
+
     public class Server
     {
         public Server(ServerConnection connection)
@@ -82,10 +84,12 @@ namespace Microsoft.SqlServer.Management.Smo
 
         public ServerConnection ConnectionContext { get; }
 
-        /// <summary>The server's databases by name, in any case.</summary>
-        public Dictionary<string, Database> Databases =>
+        private Dictionary<string, Database> databases;
+
+        /// <summary>The server's databases by name, in any case, read once as SMO does.</summary>
+        public Dictionary<string, Database> Databases => databases ??=
             Directory.GetFiles(ConnectionContext.Connection.serverFolder, "*.mdf")
-                .ToDictionary(Path.GetFileNameWithoutExtension, file => new Database(file), StringComparer.OrdinalIgnoreCase);
+                .ToDictionary(Path.GetFileNameWithoutExtension, file => new Database(this, file), StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Connections are not pooled, so no other process holds a database's file.</summary>
         public void KillAllProcesses(string databaseName) { }
@@ -93,8 +97,13 @@ namespace Microsoft.SqlServer.Management.Smo
 
     public class Database
     {
-        internal Database(string file)
+        private readonly Server server;
+        private readonly string name;
+
+        internal Database(Server server, string file)
         {
+            this.server = server;
+            name = Path.GetFileNameWithoutExtension(file);
             FileGroups.Add(new FileGroup());
             FileGroups[0].Files.Add(new DataFile { FileName = file });
             LogFiles.Add(new DataFile { FileName = SqlServerEngine.LogFile(file) });
@@ -103,8 +112,15 @@ namespace Microsoft.SqlServer.Management.Smo
         public List<FileGroup> FileGroups { get; } = new List<FileGroup>();
         public List<DataFile> LogFiles { get; } = new List<DataFile>();
 
-        /// <summary>A SQLite file has no user access modes; the value is only kept.</summary>
+        /// <summary>A SQLite file has no user access modes; Alter sends the value to the server.</summary>
         public DatabaseUserAccess UserAccess { get; set; }
+
+        /// <summary>Sends the user access mode as ALTER DATABASE, which the stand-in accepts with no effect.</summary>
+        public void Alter(TerminationClause termination = TerminationClause.FailOnOpenTransactions)
+        {
+            server.ConnectionContext.ExecuteNonQuery(String.Format("ALTER DATABASE [{0}] SET {1}_USER{2}", name, UserAccess.ToString().ToUpperInvariant(),
+                termination == TerminationClause.RollbackTransactionsImmediately ? " WITH ROLLBACK IMMEDIATE" : ""));
+        }
     }
 
     public class FileGroup

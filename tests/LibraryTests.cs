@@ -29,7 +29,7 @@ namespace Tests
             sandbox.CreateDestination();
             ServerBrowser browser = new ServerBrowser();
 
-            Assert.Contains(sandbox.Server + "\\", browser.GetServerInstances());
+            Assert.Contains(sandbox.Server, browser.GetServerInstances());
             Assert.Contains(sandbox.Server + "\\second", browser.GetServerInstances());
             Assert.Equal(new[] { "LANKAR" }, browser.GetServerDatabases(sandbox.MasterConnectionString));
         }

@@ -40,8 +40,8 @@ namespace GarsaLor
         }
 
         /// <summary>
-        /// Tables are copied in parallel. Each gets its own SQL connection, but all of them share
-        /// the one open OLE DB source connection.
+        /// Tables are copied in parallel. Each gets its own SQL connection and its own OLE DB
+        /// source connection, as neither may be used by several threads at once.
         /// </summary>
         private void processParallel(String[] tables, OleDbConnection sourceConnection)
         {
@@ -52,10 +52,12 @@ namespace GarsaLor
             {
                 try
                 {
+                    using (OleDbConnection tableSourceConnection = new OleDbConnection(sourceConnection.ConnectionString))
                     using (SqlConnection destConnection = new SqlConnection(destination.GetConnectionString()))
                     {
+                        tableSourceConnection.Open();
                         destConnection.Open();
-                        copyTable(currentTable, sourceConnection, destConnection);
+                        copyTable(currentTable, tableSourceConnection, destConnection);
                     }
                 }
                 catch (Exception ex)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
+using System.Text.RegularExpressions;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 
@@ -64,7 +65,7 @@ namespace GarsaLor
             onStatusChanged(new StatusChangedEventArgs("Deleting Database"));
             checkIfScriptsExist();
             //Delete the existing database and create a new one
-            using (SqlConnection conn = new SqlConnection(destination.GetConnectionString().ToLower().Replace("initial catalog=lankar", "initial catalog=master")))
+            using (SqlConnection conn = new SqlConnection(Regex.Replace(destination.GetConnectionString(), "initial catalog=lankar", "initial catalog=master", RegexOptions.IgnoreCase)))
             {
                 conn.Open();
                 Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(new ServerConnection(conn));

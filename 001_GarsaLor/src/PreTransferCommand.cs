@@ -150,11 +150,13 @@ namespace GarsaLor
                             DateTime oldDate = reader.GetDateTime(0);
                             DateTime newDate = createCorrectDate(oldDate);
                             String commandText = String.Format("UPDATE {0} SET {1}=? WHERE {1}=?", Table, Column);
-                            OleDbCommand updateCommand = conn.CreateCommand();
-                            updateCommand.CommandText = commandText;
-                            updateCommand.Parameters.Add("@newDate", OleDbType.Date).Value = newDate;
-                            updateCommand.Parameters.Add("@oldDate", OleDbType.Date).Value = oldDate;
-                            updateCommand.ExecuteNonQuery();
+                            using (OleDbCommand updateCommand = conn.CreateCommand())
+                            {
+                                updateCommand.CommandText = commandText;
+                                updateCommand.Parameters.Add("@newDate", OleDbType.Date).Value = newDate;
+                                updateCommand.Parameters.Add("@oldDate", OleDbType.Date).Value = oldDate;
+                                updateCommand.ExecuteNonQuery();
+                            }
                         }
                         catch (InvalidDateException e)
                         {
@@ -173,7 +175,7 @@ namespace GarsaLor
         /// <summary>
         /// Rebuilds the year from its last two digits. Years whose first two digits are 20 or more,
         /// or whose last two are 00 to 24, go to 20xx; the rest go to 19xx. Example: 0215 becomes
-        /// 1915 and 0012 becomes 2012. Two-digit years like 12 parse "12" as the century, giving
+        /// 2015 and 0012 becomes 2012. Two-digit years like 12 parse "12" as the century, giving
         /// 2012.
         /// </summary>
         private DateTime createCorrectDate(DateTime input)

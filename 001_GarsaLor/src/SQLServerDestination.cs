@@ -6,7 +6,7 @@ namespace GarsaLor
     {
         /// <summary>
         /// Builds a connection string to the LANKAR database on ServerName.
-        /// DestinationTableCleanerCommand swaps its catalog for master in the lowercased result.
+        /// DestinationTableCleanerCommand swaps its catalog for master, in any casing.
         /// </summary>
         public string GetConnectionString()
         {

@@ -134,6 +134,7 @@ namespace ZenvaRex
                     {
                         //Set Database to single user
                         Server.Databases[DatabaseName].UserAccess = DatabaseUserAccess.Single;
+                        Server.Databases[DatabaseName].Alter(TerminationClause.RollbackTransactionsImmediately);
 
                         // Drops every connection to the database, including any other single user
                         // session, so the restore can take exclusive access.
@@ -152,6 +153,7 @@ namespace ZenvaRex
                         // Runs whether the restore succeeds or fails, so the database returns to
                         // multi user access.
                         Server.Databases[DatabaseName].UserAccess = DatabaseUserAccess.Multiple;
+                        Server.Databases[DatabaseName].Alter();
                     }
                 }
                 finally

@@ -23,9 +23,8 @@ namespace ZenvaRex
             // are missing and the list may vary between calls.
             foreach (DataRow Row in SQLEnum.GetDataSources().Rows)
             {
-                // InstanceName is empty for a default instance, which gives "SERVER\" with a
-                // trailing backslash.
-                Instances.Add(string.Format("{0}\\{1}", Row["ServerName"], Row["InstanceName"]));
+                // InstanceName is empty for a default instance, which is named by its server alone.
+                Instances.Add(Row["InstanceName"].ToString() == "" ? Row["ServerName"].ToString() : string.Format("{0}\\{1}", Row["ServerName"], Row["InstanceName"]));
 
             }
 

@@ -98,12 +98,10 @@ namespace Microsoft.SqlServer.Management.Smo
     public class Database
     {
         private readonly Server server;
-        private readonly string name;
 
         internal Database(Server server, string file)
         {
             this.server = server;
-            name = Path.GetFileNameWithoutExtension(file);
             FileGroups.Add(new FileGroup());
             FileGroups[0].Files.Add(new DataFile { FileName = file });
             LogFiles.Add(new DataFile { FileName = SqlServerEngine.LogFile(file) });
@@ -118,7 +116,8 @@ namespace Microsoft.SqlServer.Management.Smo
         /// <summary>Sends the user access mode as ALTER DATABASE, which the stand-in accepts with no effect.</summary>
         public void Alter(TerminationClause termination = TerminationClause.FailOnOpenTransactions)
         {
-            server.ConnectionContext.ExecuteNonQuery(String.Format("ALTER DATABASE [{0}] SET {1}_USER{2}", name, UserAccess.ToString().ToUpperInvariant(),
+            server.ConnectionContext.ExecuteNonQuery(String.Format("ALTER DATABASE [{0}] SET {1}{2}", Path.GetFileNameWithoutExtension(FileGroups[0].Files[0].FileName),
+                new[] { "MULTI_USER", "SINGLE_USER", "RESTRICTED_USER" }[(int)UserAccess],
                 termination == TerminationClause.RollbackTransactionsImmediately ? " WITH ROLLBACK IMMEDIATE" : ""));
         }
     }

@@ -256,7 +256,7 @@ namespace GarsaLor
                                 arPaymentCommand.CommandText = "UPDATE arpaymentitems SET arhitemid = ? WHERE arhitemid = ? AND payment = ? AND cusid = ?";
                                 arPaymentCommand.Parameters.AddWithValue("@ARhitemid", newID);
                                 arPaymentCommand.Parameters.AddWithValue("@oldARhitemid", oldID);
-                                arPaymentCommand.Parameters.AddWithValue("@paymnet", reader["payment"]);
+                                arPaymentCommand.Parameters.AddWithValue("@payment", reader["payment"]);
                                 arPaymentCommand.Parameters.AddWithValue("@cusid", reader["cusid"]);
                                 arPaymentCommand.ExecuteNonQuery();
                             }
@@ -311,15 +311,15 @@ namespace GarsaLor
                 adapter.Fill(dt);
 
                 List<DataRow> newRows = new List<DataRow>();
-                foreach (DataRow dw in dt.Rows)
+                foreach (DataRow row in dt.Rows)
                 {
                     DataRow dupeRow = dt.NewRow();
-                    for(int i=0; i<dw.Table.Columns.Count; i++)
+                    for(int i=0; i<row.Table.Columns.Count; i++)
                     {
                         // Every column except the id column is copied, and the match ignores case.
                         if (dupeRow.Table.Columns[i].ColumnName.ToLower() != Column.ToLower())
                         {
-                            dupeRow[i] = dw[i];
+                            dupeRow[i] = row[i];
                         }
                     }
                     if (generateID)
@@ -327,17 +327,17 @@ namespace GarsaLor
                         dupeRow[Column] = generateNewID(idTable, idColumn, conn, transaction);
                         // Item1 is the old id and Item2 is the new one. For example, two rows with
                         // appid 5 could become 101 and 102.
-                        changedIds.Add(Tuple.Create(Convert.ToInt32(dw[Column]), Convert.ToInt32(dupeRow[Column])));
+                        changedIds.Add(Tuple.Create(Convert.ToInt32(row[Column]), Convert.ToInt32(dupeRow[Column])));
                     }
                     newRows.Add(dupeRow);
                 }
 
-                foreach (DataRow dw in newRows)
-                    dt.Rows.Add(dw);
+                foreach (DataRow newRow in newRows)
+                    dt.Rows.Add(newRow);
 
                 
-                OleDbCommandBuilder scb = new OleDbCommandBuilder(adapter);
-                adapter.InsertCommand = scb.GetInsertCommand();
+                OleDbCommandBuilder commandBuilder = new OleDbCommandBuilder(adapter);
+                adapter.InsertCommand = commandBuilder.GetInsertCommand();
                 // The copies are inserted before the delete. The delete then removes only the rows
                 // still sharing a duplicated value, so copies with fresh unique ids survive it.
                 adapter.Update(dt);
@@ -383,8 +383,7 @@ namespace GarsaLor
                 {
                     
                     // Vehicle rows with a null vehid are removed.
-                    String deleteCommand = String.Format(@"delete * from vehicle where vehid Is Null");
-                    command.CommandText = deleteCommand;
+                    command.CommandText = @"delete * from vehicle where vehid Is Null";
                     command.Transaction = transaction;
                     command.ExecuteNonQuery();
                     transaction.Commit();
@@ -400,8 +399,7 @@ namespace GarsaLor
                 using (OleDbCommand command = conn.CreateCommand())
                 using (OleDbTransaction transaction = conn.BeginTransaction())
                 {
-                    String selectCommand = String.Format(@"select TOP 1 * from InventoryItemHistory");
-                    command.CommandText = selectCommand;
+                    command.CommandText = @"select TOP 1 * from InventoryItemHistory";
                     command.Transaction = transaction;
                     using (OleDbDataAdapter adapter = new OleDbDataAdapter(command))
                     {
@@ -431,8 +429,7 @@ namespace GarsaLor
                 using (OleDbCommand command = conn.CreateCommand())
                 using (OleDbTransaction transaction = conn.BeginTransaction())
                 {
-                    String selectCommand = String.Format(@"select TOP 1 * from banks");
-                    command.CommandText = selectCommand;
+                    command.CommandText = @"select TOP 1 * from banks";
                     command.Transaction = transaction;
                     using (OleDbDataAdapter adapter = new OleDbDataAdapter(command))
                     {

@@ -68,7 +68,7 @@ namespace GarsaLor
             using (SqlConnection conn = new SqlConnection(Regex.Replace(destination.GetConnectionString(), "initial catalog=lankar", "initial catalog=master", RegexOptions.IgnoreCase)))
             {
                 conn.Open();
-                Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(new ServerConnection(conn));
+                Server server = new Server(new ServerConnection(conn));
                 // A timeout of 0 means no timeout for the long create script.
                 server.ConnectionContext.StatementTimeout = 0;
                 // SINGLE_USER with ROLLBACK IMMEDIATE disconnects other sessions so the drop does

@@ -169,7 +169,7 @@ namespace ZenvaRex
                 // ".
                 string InnerEx = "";
 
-                if (!(Ex.InnerException == null))
+                if (Ex.InnerException != null)
                 {
                     InnerEx = Ex.InnerException.Message;
                 }
@@ -189,7 +189,7 @@ namespace ZenvaRex
     private void PercentComplete(object sender, PercentCompleteEventArgs e)
     {
         // Skipped when nothing has subscribed, so progress is dropped without error.
-        if (!(PercentCompletedEvent == null))
+        if (PercentCompletedEvent != null)
         {
             PercentCompletedEvent(e.Percent);
         }

@@ -89,7 +89,7 @@ namespace Microsoft.SqlServer.Management.Smo
         /// <summary>The server's databases by name, in any case, read once as SMO does.</summary>
         public Dictionary<string, Database> Databases => databases ??=
             Directory.GetFiles(ConnectionContext.Connection.serverFolder, "*.mdf")
-                .ToDictionary(Path.GetFileNameWithoutExtension, file => new Database(this, file), StringComparer.OrdinalIgnoreCase);
+                .ToDictionary(Path.GetFileNameWithoutExtension, file => new Database(file), StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Connections are not pooled, so no other process holds a database's file.</summary>
         public void KillAllProcesses(string databaseName) { }
@@ -97,11 +97,8 @@ namespace Microsoft.SqlServer.Management.Smo
 
     public class Database
     {
-        private readonly Server server;
-
-        internal Database(Server server, string file)
+        internal Database(string file)
         {
-            this.server = server;
             FileGroups.Add(new FileGroup());
             FileGroups[0].Files.Add(new DataFile { FileName = file });
             LogFiles.Add(new DataFile { FileName = SqlServerEngine.LogFile(file) });
@@ -110,16 +107,11 @@ namespace Microsoft.SqlServer.Management.Smo
         public List<FileGroup> FileGroups { get; } = new List<FileGroup>();
         public List<DataFile> LogFiles { get; } = new List<DataFile>();
 
-        /// <summary>A SQLite file has no user access modes; Alter sends the value to the server.</summary>
+        /// <summary>A SQLite file has no user access modes; the value is only kept.</summary>
         public DatabaseUserAccess UserAccess { get; set; }
 
-        /// <summary>Sends the user access mode as ALTER DATABASE, which the stand-in accepts with no effect.</summary>
-        public void Alter(TerminationClause termination = TerminationClause.FailOnOpenTransactions)
-        {
-            server.ConnectionContext.ExecuteNonQuery(String.Format("ALTER DATABASE [{0}] SET {1}{2}", Path.GetFileNameWithoutExtension(FileGroups[0].Files[0].FileName),
-                new[] { "MULTI_USER", "SINGLE_USER", "RESTRICTED_USER" }[(int)UserAccess],
-                termination == TerminationClause.RollbackTransactionsImmediately ? " WITH ROLLBACK IMMEDIATE" : ""));
-        }
+        /// <summary>Applies UserAccess; with no user access modes in a SQLite file, there is nothing to apply.</summary>
+        public void Alter(TerminationClause termination = TerminationClause.FailOnOpenTransactions) { }
     }
 
     public class FileGroup
